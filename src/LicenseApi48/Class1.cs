@@ -1,0 +1,6 @@
+namespace LicenseApi48
+{
+    public class Class1
+    {
+    }
+}
