@@ -151,7 +151,7 @@ namespace LicenseApi
                     return true;
                 }
 
-                long usedStorage = queries.GetFirstRowStorage(m_strToolSortNameWithId, strModuleShortNameWithId);
+                long usedStorage = Math.Max(0, queries.GetFirstRowStorage(m_strToolSortNameWithId, strModuleShortNameWithId)); // -1: module store still empty
                 long storageGrace = 10L * 1024 * 1024;
                 if (usedStorage + storage > licModel.lTotalSize+ storageGrace)
                 {
