@@ -12,9 +12,9 @@ namespace LicenseApi
 
         private int m_nToolIndex;
         private string m_strToolName;
-        private string m_strToolSortName;
+        private string m_strToolShortName;
         private string m_strToolGuid;
-        private string m_strToolSortNameWithId;
+        private string m_strToolShortNameWithId;
 
         public LicenseController(int nToolIndex, string strToolName)
         {
@@ -24,10 +24,10 @@ namespace LicenseApi
             m_strToolGuid = "70853DA720B04569A54E";
             m_strToolGuid = m_strToolGuid + nToolIndex.ToString();
 
-            m_strToolSortName = "";
+            m_strToolShortName = "";
 
-            m_strToolSortName = GetShotName(strToolName);
-            m_strToolSortNameWithId = m_strToolSortName + m_nToolIndex.ToString();
+            m_strToolShortName = GetShotName(strToolName);
+            m_strToolShortNameWithId = m_strToolShortName + m_nToolIndex.ToString();
         }
         #region TOOL LICENSE
 
@@ -115,18 +115,18 @@ namespace LicenseApi
                 ModuleLicenseModel licModel = GetLicenseModel(strModuleShortNameWithId);
 
                 CXmlQueries queries = new CXmlQueries();
-                if (queries.ReadItemSize(m_strToolSortNameWithId, strModuleShortNameWithId, ItemId) > -1)
+                if (queries.ReadItemSize(m_strToolShortNameWithId, strModuleShortNameWithId, ItemId) > -1)
                 {
                     return ItemStatus.Exist;
                     //item already added
                 }
 
-                if (queries.GetRowCount(m_strToolSortNameWithId, strModuleShortNameWithId) >= licModel.TotalItems)
+                if (queries.GetRowCount(m_strToolShortNameWithId, strModuleShortNameWithId) >= licModel.TotalItems)
                 {
                     return ItemStatus.Failed;
                     //Item count exeeded
                 }
-                queries.Insert(m_strToolSortNameWithId, strModuleShortNameWithId, ItemId, 0);
+                queries.Insert(m_strToolShortNameWithId, strModuleShortNameWithId, ItemId, 0);
                 return ItemStatus.Success;
             }
             catch (Exception ex)
@@ -145,13 +145,13 @@ namespace LicenseApi
                 ModuleLicenseModel licModel = GetLicenseModel(strModuleShortNameWithId);
                 CXmlQueries queries = new CXmlQueries();
 
-                if (queries.ReadItemSize(m_strToolSortNameWithId, strModuleShortNameWithId, ItemId) > -1)
+                if (queries.ReadItemSize(m_strToolShortNameWithId, strModuleShortNameWithId, ItemId) > -1)
                 {
                     //item already added — no storage change
                     return true;
                 }
 
-                long usedStorage = Math.Max(0, queries.GetFirstRowStorage(m_strToolSortNameWithId, strModuleShortNameWithId)); // -1: module store still empty
+                long usedStorage = Math.Max(0, queries.GetFirstRowStorage(m_strToolShortNameWithId, strModuleShortNameWithId)); // -1: module store still empty
                 long storageGrace = 10L * 1024 * 1024;
                 if (usedStorage + storage > licModel.lTotalSize+ storageGrace)
                 {
@@ -159,14 +159,14 @@ namespace LicenseApi
                     return false;
                 }
 
-                if (queries.GetRowCount(m_strToolSortNameWithId, strModuleShortNameWithId) >= licModel.TotalItems)
+                if (queries.GetRowCount(m_strToolShortNameWithId, strModuleShortNameWithId) >= licModel.TotalItems)
                 {
                     rstrError = "License item limit exceeded.";
                     return false;
                 }
 
-                queries.Insert(m_strToolSortNameWithId, strModuleShortNameWithId, ItemId, 0);
-                queries.UpdateFirstRowStorage(m_strToolSortNameWithId, strModuleShortNameWithId, usedStorage + storage);
+                queries.Insert(m_strToolShortNameWithId, strModuleShortNameWithId, ItemId, 0);
+                queries.UpdateFirstRowStorage(m_strToolShortNameWithId, strModuleShortNameWithId, usedStorage + storage);
                 return true;
             }
             catch (Exception ex)
@@ -184,7 +184,7 @@ namespace LicenseApi
                 ModuleLicenseModel licModel = GetLicenseModel(strModuleShortNameWithId);
 
                 CXmlQueries queries = new CXmlQueries();
-                long ItemSize = queries.ReadItemSize(m_strToolSortNameWithId, strModuleShortNameWithId, ItemId);
+                long ItemSize = queries.ReadItemSize(m_strToolShortNameWithId, strModuleShortNameWithId, ItemId);
                 if (ItemSize == -1)
                 {
                     return false;
@@ -198,7 +198,7 @@ namespace LicenseApi
                     return false;
                 }
 
-                queries.UpdateStorage(m_strToolSortNameWithId, strModuleShortNameWithId, ItemId,usedStorage + storage);
+                queries.UpdateStorage(m_strToolShortNameWithId, strModuleShortNameWithId, ItemId,usedStorage + storage);
                 return true;
             }
             catch (Exception ex)
@@ -216,7 +216,7 @@ namespace LicenseApi
                 ModuleLicenseModel licModel = GetLicenseModel(strModuleShortNameWithId);
 
                 CXmlQueries queries = new CXmlQueries();
-                long usedStorage = queries.GetFirstRowStorage(m_strToolSortNameWithId, strModuleShortNameWithId);
+                long usedStorage = queries.GetFirstRowStorage(m_strToolShortNameWithId, strModuleShortNameWithId);
                 if (usedStorage == -1)
                 {
                     return false;
@@ -228,7 +228,7 @@ namespace LicenseApi
                     return false;
                 }
 
-                queries.UpdateFirstRowStorage(m_strToolSortNameWithId, strModuleShortNameWithId, usedStorage + storage);
+                queries.UpdateFirstRowStorage(m_strToolShortNameWithId, strModuleShortNameWithId, usedStorage + storage);
                 return true;
             }
             catch (Exception ex)
@@ -379,7 +379,7 @@ namespace LicenseApi
                     string strRegistryError = "";
                     WriteModuleLicense(item, ref strRegistryError);
                     CXmlQueries queries = new CXmlQueries();
-                    queries.DeleteTable(m_strToolSortNameWithId, GetShotName(item.ModuleName) + item.ModuleIndex.ToString());
+                    queries.DeleteTable(m_strToolShortNameWithId, GetShotName(item.ModuleName) + item.ModuleIndex.ToString());
                 }
 
                 SetActivatedLicenseKey(generateLicense.LicenseId);
@@ -518,12 +518,12 @@ namespace LicenseApi
             return strName;
         }
 
-        private ModuleLicenseModel GetLicenseModel(string strModuleSortNameWithId)
+        private ModuleLicenseModel GetLicenseModel(string strModuleShortNameWithId)
         {
             try
             {
                 ModuleLicenseModel licModel = new ModuleLicenseModel();
-                string strSoftwareSUbKey = @"Software\" + m_strToolGuid + @"\" + strModuleSortNameWithId;
+                string strSoftwareSUbKey = @"Software\" + m_strToolGuid + @"\" + strModuleShortNameWithId;
                 licModel.Status = ModuleStatus.NotSubscribed;
                 using (RegistryKey rKey = Registry.CurrentUser.CreateSubKey(strSoftwareSUbKey))
                 {
@@ -562,8 +562,8 @@ namespace LicenseApi
         {
             try
             {
-                string strModuleSortNameWithId = GetShotName(moduleLicense.ModuleName) + moduleLicense.ModuleIndex.ToString();
-                string strSoftwareSUbKey = @"Software\" + m_strToolGuid + @"\" + strModuleSortNameWithId;
+                string strModuleShortNameWithId = GetShotName(moduleLicense.ModuleName) + moduleLicense.ModuleIndex.ToString();
+                string strSoftwareSUbKey = @"Software\" + m_strToolGuid + @"\" + strModuleShortNameWithId;
 
                 using (RegistryKey rKey = Registry.CurrentUser.CreateSubKey(strSoftwareSUbKey))
                 {
@@ -594,7 +594,7 @@ namespace LicenseApi
                 ModuleLicenseModel licModel = GetLicenseModel(strModuleShortNameWithId);
 
                 CXmlQueries queries = new CXmlQueries();
-                FileActualSize = queries.ReadItemSize(m_strToolSortNameWithId, strModuleShortNameWithId, ItemId);
+                FileActualSize = queries.ReadItemSize(m_strToolShortNameWithId, strModuleShortNameWithId, ItemId);
 
                 if (FileActualSize == -1)
                 {
