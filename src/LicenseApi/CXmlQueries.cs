@@ -259,7 +259,7 @@ namespace LicenseApi
         public long GetFirstRowStorage(string strTool, string strModule)
         {
             string file = GetFilePath(strTool, strModule);
-            long strStorage = -1;
+            long lStorage = -1;
 
             using (var mutex = GetMutex(file))
             {
@@ -273,7 +273,7 @@ namespace LicenseApi
 
                     if (firstRow != null)
                     {
-                        strStorage = (long)firstRow.Element("StorageSize");
+                        lStorage = (long)firstRow.Element("StorageSize");
                     }
                 }
                 finally
@@ -281,7 +281,7 @@ namespace LicenseApi
                     mutex.ReleaseMutex();
                 }
             }
-            return strStorage;
+            return lStorage;
         }
 
         /// <summary>

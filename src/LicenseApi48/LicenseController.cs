@@ -35,9 +35,9 @@ namespace LicenseApi
         {
             try
             {
-                string strSoftwareSUbKey = @"Software\" + m_strToolGuid;
+                string strSoftwareSubKey = @"Software\" + m_strToolGuid;
                 ToolVersion toolVersion = ToolVersion.DemoExpired;
-                using (RegistryKey rKey = Registry.CurrentUser.CreateSubKey(strSoftwareSUbKey))
+                using (RegistryKey rKey = Registry.CurrentUser.CreateSubKey(strSoftwareSubKey))
                 {
                     object objToolStatus = rKey.GetValue("ToolStatus");
                     if (objToolStatus == null)
@@ -77,8 +77,8 @@ namespace LicenseApi
         {
             try
             {
-                string strSoftwareSUbKey = @"Software\" + m_strToolGuid;
-                using (RegistryKey rKey = Registry.CurrentUser.CreateSubKey(strSoftwareSUbKey))
+                string strSoftwareSubKey = @"Software\" + m_strToolGuid;
+                using (RegistryKey rKey = Registry.CurrentUser.CreateSubKey(strSoftwareSubKey))
                 {
 
                     rKey.SetValue("ToolStatus", ToolVersion.Professional.ToString());
@@ -290,9 +290,9 @@ namespace LicenseApi
             {
                 string strText = "";
                 File.SetAttributes(strPath, FileAttributes.Normal);
-                using (StreamReader sw = new StreamReader(strPath))
+                using (StreamReader sr = new StreamReader(strPath))
                 {
-                    strText = sw.ReadToEnd();
+                    strText = sr.ReadToEnd();
                 }
 
                 Console.WriteLine(strText);
@@ -341,9 +341,9 @@ namespace LicenseApi
             {
                 string strText = "";
                 File.SetAttributes(strPath, FileAttributes.Normal);
-                using (StreamReader sw = new StreamReader(strPath))
+                using (StreamReader sr = new StreamReader(strPath))
                 {
-                    strText = sw.ReadToEnd();
+                    strText = sr.ReadToEnd();
                 }
 
                 GenerateLicenseModel generateLicense = GetGenerateLicenseModel(strText);
@@ -450,8 +450,8 @@ namespace LicenseApi
             try
             {
                 List<string> licenceKeys = new List<string>();
-                string strSoftwareSUbKey = @"Software\" + m_strToolGuid + "\\LicHistory";
-                using (RegistryKey rKey = Registry.CurrentUser.CreateSubKey(strSoftwareSUbKey))
+                string strSoftwareSubKey = @"Software\" + m_strToolGuid + "\\LicHistory";
+                using (RegistryKey rKey = Registry.CurrentUser.CreateSubKey(strSoftwareSubKey))
                 {
                     var names = rKey.GetValueNames();
                     if (names == null)
@@ -475,8 +475,8 @@ namespace LicenseApi
             try
             {
                 List<string> licenceKeys = new List<string>();
-                string strSoftwareSUbKey = @"Software\" + m_strToolGuid + "\\LicHistory";
-                using (RegistryKey rKey = Registry.CurrentUser.CreateSubKey(strSoftwareSUbKey))
+                string strSoftwareSubKey = @"Software\" + m_strToolGuid + "\\LicHistory";
+                using (RegistryKey rKey = Registry.CurrentUser.CreateSubKey(strSoftwareSubKey))
                 {
                     rKey.SetValue(DateTime.Now.ToString(), strKey);
                 }
@@ -523,9 +523,9 @@ namespace LicenseApi
             try
             {
                 ModuleLicenseModel licModel = new ModuleLicenseModel();
-                string strSoftwareSUbKey = @"Software\" + m_strToolGuid + @"\" + strModuleShortNameWithId;
+                string strSoftwareSubKey = @"Software\" + m_strToolGuid + @"\" + strModuleShortNameWithId;
                 licModel.Status = ModuleStatus.NotSubscribed;
-                using (RegistryKey rKey = Registry.CurrentUser.CreateSubKey(strSoftwareSUbKey))
+                using (RegistryKey rKey = Registry.CurrentUser.CreateSubKey(strSoftwareSubKey))
                 {
                     object o = rKey.GetValue("ModuleStatus");
 
@@ -563,9 +563,9 @@ namespace LicenseApi
             try
             {
                 string strModuleShortNameWithId = GetShotName(moduleLicense.ModuleName) + moduleLicense.ModuleIndex.ToString();
-                string strSoftwareSUbKey = @"Software\" + m_strToolGuid + @"\" + strModuleShortNameWithId;
+                string strSoftwareSubKey = @"Software\" + m_strToolGuid + @"\" + strModuleShortNameWithId;
 
-                using (RegistryKey rKey = Registry.CurrentUser.CreateSubKey(strSoftwareSUbKey))
+                using (RegistryKey rKey = Registry.CurrentUser.CreateSubKey(strSoftwareSubKey))
                 {
                     rKey.SetValue("ModuleStatus", ModuleStatus.Active.ToString());
                     rKey.SetValue("Date", DateTime.Now.Date);
