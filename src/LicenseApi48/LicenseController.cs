@@ -24,8 +24,6 @@ namespace LicenseApi
             m_strToolGuid = "70853DA720B04569A54E";
             m_strToolGuid = m_strToolGuid + nToolIndex.ToString();
 
-            m_strToolShortName = "";
-
             m_strToolShortName = GetShotName(strToolName);
             m_strToolShortNameWithId = m_strToolShortName + m_nToolIndex.ToString();
         }
@@ -86,7 +84,7 @@ namespace LicenseApi
                 }
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -102,7 +100,7 @@ namespace LicenseApi
                 ModuleLicenseModel model = GetLicenseModel(strModuleShortNameWithId);
                 return model.Status;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return ModuleStatus.NotSubscribed;
             }
@@ -261,8 +259,6 @@ namespace LicenseApi
                 }
                 strText += '\n' + "LicEnd";
 
-                var key = Encoding.UTF8.GetBytes("<encryption-key>");
-                var iv = Encoding.UTF8.GetBytes("<encryption-iv>");
                 string encryptedStr = CCryptoHelper.Encrypt(strText, "<license-file-password>");
                 string strPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "Licence request.req");
                 if (File.Exists(strPath))
@@ -278,7 +274,7 @@ namespace LicenseApi
                 File.SetAttributes(strPath, FileAttributes.ReadOnly);
                 return strPath;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
                 return "";
@@ -296,8 +292,6 @@ namespace LicenseApi
                 }
 
                 Console.WriteLine(strText);
-                var key = Encoding.UTF8.GetBytes("<encryption-key>");
-                var iv = Encoding.UTF8.GetBytes("<encryption-iv>");
                 string decryptedStr = CCryptoHelper.Decrypt(strText, "<license-file-password>");
                 char[] delimiters = new char[] { '\n' };
                 string[] subStr = decryptedStr.Split(delimiters, StringSplitOptions.RemoveEmptyEntries);
@@ -397,8 +391,6 @@ namespace LicenseApi
             try
             {
                 GenerateLicenseModel generateLicense = new GenerateLicenseModel();
-                var key = Encoding.UTF8.GetBytes("<encryption-key>");
-                var iv = Encoding.UTF8.GetBytes("<encryption-iv>");
                 string decryptedStr = CCryptoHelper.Decrypt(encryptString, "<license-file-password>");
                 char[] delimiters = new char[] { '\n' };
                 string[] subStr = decryptedStr.Split(delimiters, StringSplitOptions.RemoveEmptyEntries);
@@ -474,7 +466,6 @@ namespace LicenseApi
         {
             try
             {
-                List<string> licenceKeys = new List<string>();
                 string strSoftwareSubKey = @"Software\" + m_strToolGuid + "\\LicHistory";
                 using (RegistryKey rKey = Registry.CurrentUser.CreateSubKey(strSoftwareSubKey))
                 {
@@ -511,7 +502,7 @@ namespace LicenseApi
                 strName = strShortName;
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 strName = "";
             }
@@ -553,7 +544,7 @@ namespace LicenseApi
                     return licModel;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return new ModuleLicenseModel() { Status = ModuleStatus.NotSubscribed };
             }
