@@ -494,9 +494,9 @@ namespace LicenseApi
                 string strShortName = "";
                 for (int i = 0; i < strName.Length; i++)
                 {
-                    if (((int)strName[i] >= 65) && ((int)strName[i] < 65 + 26))
+                    if ((strName[i] >= 65) && (strName[i] < 65 + 26))
                     {
-                        strShortName += (char)strName[i];
+                        strShortName += strName[i];
                     }
                 }
                 strName = strShortName;
